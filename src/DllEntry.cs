@@ -14,6 +14,7 @@ namespace AH_Log
         static string logFolder = "AH_Logs";
         static string whitelistFile = logFolder + @"\ban_whitelist.txt";
         private static WebClient wc = new WebClient();
+        static string banService = Environment.GetEnvironmentVariable("AH_BAN_SERVICE") ?? "https://ban-service.example";
 
         [DllExport("RvExtensionVersion", CallingConvention = CallingConvention.Cdecl)]
         public static void RvExtensionVersion(StringBuilder output, int outputSize)
@@ -100,7 +101,7 @@ namespace AH_Log
             {
                 if (type == "0")
                 {
-                    string res =WebRequest("https://ban-service.example/auth.php?sn="+message);
+                    string res =WebRequest(banService + "/auth.php?sn=" + message);
                     string log = "Auth failed";
                     if(res.StartsWith("success"))
                         log = "Auth Success - "+message;
@@ -143,7 +144,7 @@ namespace AH_Log
                 {
                     if (bans.Count == 0)
                     {
-                        bans = new WebClient().DownloadString("https://ban-service.example/bans.php").Replace("end", "").Split('\n').ToList();
+                        bans = new WebClient().DownloadString(banService + "/bans.php").Replace("end", "").Split('\n').ToList();
                     }
                     whitelists = System.IO.File.ReadAllText(whitelistFile).Replace("\r","").Split('\n').ToList();
                     if (whitelists.Contains(message))
