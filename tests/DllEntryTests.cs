@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -11,6 +12,8 @@ namespace AH_Log
             var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
+            BanService.Start("http://127.0.0.1:8086/");
+            Environment.SetEnvironmentVariable("AH_BAN_SERVICE", "http://127.0.0.1:8086");
         }
 
         static string Call(string input)
@@ -55,6 +58,23 @@ namespace AH_Log
             Assert.Equal("success", Call("4~222"));
             Assert.Contains("222\r\n", File.ReadAllText(@"AH_Logs\ban_whitelist.txt"));
             Assert.Equal(" cheat\r\n333 spam\r\n", File.ReadAllText("ban.txt"));
+        }
+
+        [Fact]
+        public void ChecksBansAndWhitelist()
+        {
+            Assert.Equal("true", Call("6~76561198000000001"));
+            Assert.Equal("false", Call("6~76561198000000003"));
+            File.WriteAllText("ban.txt", "");
+            Call("4~76561198000000002");
+            Assert.Equal("false", Call("6~76561198000000002"));
+        }
+
+        [Fact]
+        public void AuthIsRefusedAndLogged()
+        {
+            Assert.Equal("Auth refused", Call("0~SERIAL-1"));
+            Assert.Equal("Auth failed\r\n", File.ReadAllText(@"AH_Logs\auth.txt"));
         }
 
         [Fact]
