@@ -25,7 +25,7 @@ namespace AH_Log
         [DllExport("RvExtension", CallingConvention = CallingConvention.Cdecl)]
         public static void RvExtension(StringBuilder output, int outputSize, [MarshalAs(UnmanagedType.LPStr)] string input)
         {
-            output.Append(DoStuff(input));
+            output.Append(ProcessInput(input));
         }
 
         [DllExport("RvExtensionArgs", CallingConvention = CallingConvention.Cdecl)]
@@ -79,7 +79,7 @@ namespace AH_Log
             return wc.DownloadString(url);
         }
         
-        static string DoStuff(string input)
+        static string ProcessInput(string input)
         {
             string[] args = input.Split('~');
             if(args.Length<2)
